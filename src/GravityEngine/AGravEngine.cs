@@ -83,10 +83,12 @@ namespace GravityEngine
                 }
                 
                 // Force falls off as strength / dist^pointDropoff. With dropoff 2, strength -100
-                // at distance 10 gives -1. A point exactly at the current position gives division
-                // by zero and an infinite or NaN force.
+                // at distance 10 gives -1. A point exactly at the current position has no
+                // direction, so it adds no force.
                 double force = g.strength / Math.Pow(RobocodeUtils.dist(curX, curY, g.x, g.y),
                                                                         pointDropoff);
+                if (g.x == curX && g.y == curY)
+                    force = 0;
                                                                         
                 // The bearing comes from Atan2(dx, dy), so Sin gives the x part and Cos gives the
                 // y part.

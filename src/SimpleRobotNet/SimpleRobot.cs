@@ -615,7 +615,7 @@ namespace SimpleRobotNet
 
         /// <summary>
         /// True when the enemy's heading differs by more than 45° from the direction pointing from
-        /// the enemy to us. The comparison is raw and not wrapped.
+        /// the enemy to us. The difference is wrapped into -π..π.
         /// </summary>
         private bool GoodAngle(SensedRobot enemy)
         {
@@ -625,7 +625,7 @@ namespace SimpleRobotNet
             double enemyorientation = enemy.m_Orientation;
 
             double threshold = 45;
-            return (Math.Abs(enemyorientation - reflective) > threshold * Math.PI / 180);
+            return (Math.Abs(RobocodeUtils.normalizeBearing(enemyorientation - reflective)) > threshold * Math.PI / 180);
         }
 
         private void SetRobotState(AI_STATE aistate)

@@ -21,6 +21,19 @@ namespace SimpleRobotNet.Tests
         }
 
         [Fact]
+        public void PointAtTheCurrentPositionAddsNoForce()
+        {
+            AGravEngine engine = new AGravEngine();
+            engine.addPoint(new GravPoint(1, 1, -100));
+            engine.addPoint(new GravPoint(1, 11, 100));
+
+            engine.update(1, 1, 0);
+
+            Assert.Equal(0, engine.getXForce(), 9);
+            Assert.Equal(1, engine.getYForce(), 9);
+        }
+
+        [Fact]
         public void UpdateReturnsAndRemovesExpiredPointsOnly()
         {
             AGravEngine engine = new AGravEngine();
