@@ -114,7 +114,13 @@ namespace GameServer
         {
             string line;
             while ((line = reader.ReadLine()) != null)
-                Draw(line);
+            {
+                try
+                {
+                    Draw(line);
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException) { }
+            }
         }
 
         private static double[] Numbers(string[] words)
@@ -284,15 +290,7 @@ namespace GameServer
         private void Draw(string line)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            double[] n;
-            try
-            {
-                n = Numbers(words);
-            }
-            catch (FormatException)
-            {
-                return;
-            }
+            double[] n = Numbers(words);
             string s = FormattableString.Invariant(
                 $"id=\"g{n[0]}\" fill=\"none\" stroke=\"rgb({n[^3]},{n[^2]},{n[^1]})\" stroke-width=\"{n[^4] / 40}\"");
             string shape;

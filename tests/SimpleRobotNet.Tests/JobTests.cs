@@ -98,12 +98,26 @@ namespace SimpleRobotNet.Tests
                     Assert.True(Aims(run.server.shots[0], 0, 0, 100) && run.DistanceTo(-7, -2) < 0.05);
                 run.WaitFor("a move off the spot where health was lost", 15, s => run.DistanceTo(-7, -2) > 1);
 
-                // after 60 s of the lone robot: it charges and fires within a squared distance of 10
-                run.WaitFor("the charge", 40, s => run.DistanceTo(-9, -4) < 0.3
-                    && s.shots.Any(shot => Aims(shot, -9, -4, 10.2) && !Aims(shot, -9, -4, 5)));
+                // from 50 s the lone robot faces us across ±180°: heading 225° (in 0..360°), and
+                // -135° from it to us. In pursuit, from 60 s, it is not charged but fired at
+                // within a squared distance of 10.
+                run.WaitFor("50 s", 25, s => s.Time > 50);
+                double ex = run.server.x + 2, ey = run.server.y + 2;
+                run.server.Command(FormattableString.Invariant($"robot 7 {ex} {ey} {1.25 * Math.PI}"));
+                run.WaitFor("66 s", 20, s =>
+                {
+                    Assert.True(run.DistanceTo(ex, ey) > 1, "charged a robot that faces it");
+                    return s.Time > 66;
+                });
+                lock (run.server.sync)
+                    Assert.Contains(run.server.shots, shot => shot[0] > 50 && Aims(shot, ex, ey, 10.2)
+                        && !Aims(shot, ex, ey, 5) && !Aims(shot, 0, 0, 1000));
 
+                // turned away, it is charged; with a second robot sensed, back to search
+                run.server.Command(FormattableString.Invariant($"robot 7 {ex} {ey} {0.25 * Math.PI}"));
+                run.WaitFor("the charge", 10, s => run.DistanceTo(ex, ey) < 0.3);
                 run.server.Command("robot 8 8 4 0");
-                run.WaitFor("the return to search", 10, s => run.DistanceTo(-9, -4) > 2);
+                run.WaitFor("the return to search", 10, s => run.DistanceTo(ex, ey) > 2);
             }
         }
 
