@@ -35,7 +35,7 @@ namespace GameServer
         public int robotId;
         public bool entered;
         public int money;
-        public double x, y, orientation, throttle, health, charge;
+        public double x, y, orientation, throttle, health = 100, charge;
         // time, x, y and heading of each shot fired
         public readonly List<double[]> shots = new List<double[]>();
 
