@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using GameServer;
+using RobotUtil;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -73,7 +74,7 @@ namespace SimpleRobotNet.Tests
         public double DistanceTo(double x, double y)
         {
             lock (server.sync)
-                return Math.Sqrt((server.x - x) * (server.x - x) + (server.y - y) * (server.y - y));
+                return RobocodeUtils.dist(server.x, server.y, x, y);
         }
 
         public void Dispose()
