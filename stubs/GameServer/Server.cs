@@ -133,6 +133,12 @@ namespace GameServer
             return value.ToString(CultureInfo.InvariantCulture);
         }
 
+        // "OK" and the ID and values of each robot or munition
+        private static string Sensed(SortedDictionary<int, double[]> things)
+        {
+            return "OK" + string.Concat(things.Select(t => " " + t.Key + " " + string.Join(" ", t.Value.Select(Format))));
+        }
+
         /// <summary>
         /// Answers one call of the client: "OK" and its values, or "ERR" and the refusal.
         /// </summary>
@@ -196,11 +202,9 @@ namespace GameServer
                                 $"fire t={Time:0.0} at ({x:0.00},{y:0.00}) heading {orientation:0.00}"));
                             return "OK";
                         case "GetSensedRobots":
-                            return "OK" + string.Concat(robots.Select(r => " " + r.Key + " " +
-                                string.Join(" ", r.Value.Select(Format))));
+                            return Sensed(robots);
                         case "GetSensedMunitions":
-                            return "OK" + string.Concat(munitions.Select(m => " " + m.Key + " " +
-                                string.Join(" ", m.Value.Select(Format))));
+                            return Sensed(munitions);
                         default:
                             return "ERR Unknown call " + call;
                     }
