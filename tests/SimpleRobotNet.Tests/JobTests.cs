@@ -75,7 +75,7 @@ namespace SimpleRobotNet.Tests
                 });
                 run.server.Command("munition 3 3.5 3.5");
                 unseen.Restart();
-                run.WaitFor("a second second sighting", 2, s =>
+                run.WaitFor("a later sighting to be ignored", 2, s =>
                 {
                     Assert.False(Repeller(s, 3.5, 3.5), "a munition seen twice is ignored");
                     return unseen.Elapsed.TotalSeconds > 1;
@@ -95,7 +95,8 @@ namespace SimpleRobotNet.Tests
                 // at 30 s: a speculative shot toward the centre, and the health sample
                 run.WaitFor("the speculative shot", 40, s => s.shots.Count > 0);
                 lock (run.server.sync)
-                    Assert.True(Aims(run.server.shots[0], 0, 0, 100) && run.DistanceTo(-7, -2) < 0.05);
+                    Assert.True(Aims(run.server.shots[0], 0, 0, 100)
+                        && RobocodeUtils.dist(run.server.shots[0][1], run.server.shots[0][2], -7, -2) < 0.05);
                 run.WaitFor("a move off the spot where health was lost", 15, s => run.DistanceTo(-7, -2) > 1);
 
                 // from 50 s the lone robot faces us across ±180°: heading 225° (in 0..360°), and
