@@ -116,13 +116,12 @@ namespace SimpleRobotNet
             // update my current location
             currentPos = GetPosition();
 
-            // Points that expire here are also removed from EnemyLastSensed. Removal is by point
-            // rather than by robot-ID key.
+            // Points that expire here are also removed from EnemyLastSensed, by their robot-ID key.
             ArrayList points = GravEng.update(currentPos.x, currentPos.y, elapsedtime);
 
             // clear computed points from our probabilistic pruner
             for (int i = 0; i < points.Count; i++)
-                EnemyLastSensed.Remove(points[i]);
+                EnemyLastSensed.Remove(((GravPoint)points[i]).robotID);
 
             if (debugGraphics)
                 debug_DrawPoints();
@@ -580,7 +579,7 @@ namespace SimpleRobotNet
         }
 
         /// <summary>
-        /// Steers along the net force. If the unsigned turn needed is over π/2, it uses turnSpeed
+        /// Steers along the net force. If the turn needed, either way, is over π/2, it uses turnSpeed
         /// as the throttle so it can turn before moving. The throttle is only cached and is sent
         /// next tick.
         /// </summary>
@@ -593,7 +592,7 @@ namespace SimpleRobotNet
 
             double desirableOrientation = moveVec.GetAngle();
 
-            if (GetUnsignedOrientation(desirableOrientation) - GetUnsignedOrientation(orient) > Math.PI / 2.0)
+            if (Math.Abs(RobocodeUtils.normalizeBearing(desirableOrientation - orient)) > Math.PI / 2.0)
                 SetCacheThrottle(turnSpeed);
             else
                 SetCacheThrottle(moveSpeed);
@@ -604,7 +603,7 @@ namespace SimpleRobotNet
             {
                 graphics.SetToCircle(9988, currentPos, 0.2, 1, 200, 50, 50);
 
-                if (Math.Abs(desirableOrientation - porient) > 0.1)
+                if (Math.Abs(RobocodeUtils.normalizeBearing(desirableOrientation - porient)) > 0.1)
                 {
                     // only draw when orientation is significantly different
                     graphics.SetToLine(9987, currentPos, new Vec(2 * Math.Cos(desirableOrientation) + currentPos.x,
