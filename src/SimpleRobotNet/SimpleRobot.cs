@@ -186,20 +186,20 @@ namespace SimpleRobotNet
                 GravPoint p = (GravPoint)GravEng.gravPoints[i];
 
 
-                int color = Math.Abs(p.strength) > ATTRACT_MEDIUM ? 2 : 1;
+                int lineWidth = Math.Abs(p.strength) > ATTRACT_MEDIUM ? 2 : 1;
 
                 int geoId = 110 + i;
                 // draw current points
                 debugPoints.Add(geoId, new Vec(p.x, p.y));
 
                 if (p.robot)
-                    graphics.SetToRectangle(geoId, new Vec(p.x, p.y), 1, 1, 0, color, 0, 200, 0);
+                    graphics.SetToRectangle(geoId, new Vec(p.x, p.y), 1, 1, 0, lineWidth, 0, 200, 0);
                 else
                 {
                     if (p.strength < 0)
-                        graphics.SetToCircle(geoId, new Vec(p.x, p.y), 1, color, 0, 200, 0);
+                        graphics.SetToCircle(geoId, new Vec(p.x, p.y), 1, lineWidth, 0, 200, 0);
                     else
-                        graphics.SetToCircle(geoId, new Vec(p.x, p.y), 1, color, 0, 0, 200);
+                        graphics.SetToCircle(geoId, new Vec(p.x, p.y), 1, lineWidth, 0, 0, 200);
                 }
             }
 
@@ -265,10 +265,10 @@ namespace SimpleRobotNet
             double tempx = topleft.x + it * DISCRETE;
             while (tempx <= fieldwidth/2)
             {
-                GravPoint ntopleft = new GravPoint(tempx, topleft.y, REPEL_MEDIUM);
-                GravPoint ntopright = new GravPoint(tempx, botleft.y, REPEL_MEDIUM);
-                GravEng.addPoint(ntopleft);
-                GravEng.addPoint(ntopright);
+                GravPoint ntop = new GravPoint(tempx, topleft.y, REPEL_MEDIUM);
+                GravPoint nbottom = new GravPoint(tempx, botleft.y, REPEL_MEDIUM);
+                GravEng.addPoint(ntop);
+                GravEng.addPoint(nbottom);
 
                 it++;
                 tempx = topleft.x + it * DISCRETE;
@@ -278,10 +278,10 @@ namespace SimpleRobotNet
             double tempy = topleft.y + jt * DISCRETE;
             while (tempy <= fieldheight/2)
             {
-                GravPoint nnorthleft = new GravPoint(topleft.x, tempy, REPEL_MEDIUM);
-                GravPoint nnorthright = new GravPoint(topright.x, tempy, REPEL_MEDIUM);
-                GravEng.addPoint(nnorthleft);
-                GravEng.addPoint(nnorthright);
+                GravPoint nleft = new GravPoint(topleft.x, tempy, REPEL_MEDIUM);
+                GravPoint nright = new GravPoint(topright.x, tempy, REPEL_MEDIUM);
+                GravEng.addPoint(nleft);
+                GravEng.addPoint(nright);
 
                 jt++;
                 tempy = topleft.y + jt * DISCRETE;
@@ -300,10 +300,10 @@ namespace SimpleRobotNet
             double tempx2 = ctl.x + it2 * DISCRETE;
             while (tempx2 <= ctr.x)
             {
-                GravPoint ntopleft = new GravPoint(tempx2, ctl.y, REPEL_MEDIUM);
-                GravPoint ntopright = new GravPoint(tempx2, cbl.y, REPEL_MEDIUM);
-                GravEng.addPoint(ntopleft);
-                GravEng.addPoint(ntopright);
+                GravPoint ntop = new GravPoint(tempx2, ctl.y, REPEL_MEDIUM);
+                GravPoint nbottom = new GravPoint(tempx2, cbl.y, REPEL_MEDIUM);
+                GravEng.addPoint(ntop);
+                GravEng.addPoint(nbottom);
 
                 it2++;
                 tempx2 = ctl.x + it2 * DISCRETE;
@@ -313,10 +313,10 @@ namespace SimpleRobotNet
             double tempy2 = ctl.y + jt2 * DISCRETE;
             while (tempy2 <= cbl.y)
             {
-                GravPoint nnorthleft = new GravPoint(ctl.x, tempy2, REPEL_MEDIUM);
-                GravPoint nnorthright = new GravPoint(ctr.x, tempy2, REPEL_MEDIUM);
-                GravEng.addPoint(nnorthleft);
-                GravEng.addPoint(nnorthright);
+                GravPoint nleft = new GravPoint(ctl.x, tempy2, REPEL_MEDIUM);
+                GravPoint nright = new GravPoint(ctr.x, tempy2, REPEL_MEDIUM);
+                GravEng.addPoint(nleft);
+                GravEng.addPoint(nright);
 
                 jt2++;
                 tempy2 = ctl.y + jt2 * DISCRETE;
@@ -390,9 +390,9 @@ namespace SimpleRobotNet
             if (!onRobot)
                 return false;
 
-            double diff = ((GravPoint)EnemyHistory[it]).ctime;
+            double firstsensed = ((GravPoint)EnemyHistory[it]).ctime;
 
-            return (GravEng.denseqty <= 1 && tolerance < (elapsedtime - diff));
+            return (GravEng.denseqty <= 1 && tolerance < (elapsedtime - firstsensed));
         }
 
         /// <summary>
@@ -463,10 +463,10 @@ namespace SimpleRobotNet
                 if (phealth - chealth > 5.0)
                 {
                     // we just got shot...
-                    GravPoint attractionpoint = new GravPoint(currentPos.x, currentPos.y, REPEL_HIGH, elapsedtime, 20);
-                    attractionpoint.robot = false;
+                    GravPoint repelpoint = new GravPoint(currentPos.x, currentPos.y, REPEL_HIGH, elapsedtime, 20);
+                    repelpoint.robot = false;
                     
-                    GravEng.addPoint(attractionpoint);
+                    GravEng.addPoint(repelpoint);
 
                     return true;
                 }
@@ -510,10 +510,10 @@ namespace SimpleRobotNet
                                 while ((projection).x <= fieldwidth / 2 && (projection).x >= -fieldwidth / 2
                                     && (projection).y <= fieldheight / 2 && (projection).y >= -fieldheight / 2)
                                 {
-                                    GravPoint attractionpoint = new GravPoint(projection.x, projection.y,
+                                    GravPoint repelpoint = new GravPoint(projection.x, projection.y,
                                         REPEL_HIGH, elapsedtime, 2);
 
-                                    GravEng.addPoint(attractionpoint);
+                                    GravEng.addPoint(repelpoint);
 
                                     projection += vecDif;
                                 }
