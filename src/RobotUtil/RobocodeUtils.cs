@@ -45,9 +45,7 @@ namespace RobotUtil
         public static double getBearing(double x1, double y1, double x2, double y2) {
             double xo = x2-x1;
             double yo = y2-y1;
-            double bearing = Math.Atan2(xo, yo);
-            
-            return bearing;
+            return Math.Atan2(xo, yo);
         }
     }
 }

@@ -203,9 +203,9 @@ namespace SimpleRobotNet
                 }
             }
 
-            int i2 = 9999;
-            debugPoints.Add(i2, GravEng.densePoint);
-            graphics.SetToCircle(i2, GravEng.densePoint, 0.2, 2, 200, 50, 50);
+            int denseGeoId = 9999;
+            debugPoints.Add(denseGeoId, GravEng.densePoint);
+            graphics.SetToCircle(denseGeoId, GravEng.densePoint, 0.2, 2, 200, 50, 50);
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace SimpleRobotNet
         private double GetSignedOrientation(double orientation)
         {
             if (orientation > Math.PI)
-                return -(RobotUtil.RobocodeUtils.TWO_PI - orientation);
+                return -(RobocodeUtils.TWO_PI - orientation);
 
             return orientation;
         }
@@ -355,7 +355,7 @@ namespace SimpleRobotNet
         private double GetUnsignedOrientation(double orientation)
         {
             if (orientation < 0)
-                return RobotUtil.RobocodeUtils.TWO_PI + orientation;
+                return RobocodeUtils.TWO_PI + orientation;
 
             return orientation;
         }
@@ -507,8 +507,8 @@ namespace SimpleRobotNet
 
                                 Vec projection = new Vec(m.m_Position.x, m.m_Position.y);
                                 projection += vecDif;
-                                while ((projection).x <= fieldwidth / 2 && (projection).x >= -fieldwidth / 2
-                                    && (projection).y <= fieldheight / 2 && (projection).y >= -fieldheight / 2)
+                                while (projection.x <= fieldwidth / 2 && projection.x >= -fieldwidth / 2
+                                    && projection.y <= fieldheight / 2 && projection.y >= -fieldheight / 2)
                                 {
                                     GravPoint repelpoint = new GravPoint(projection.x, projection.y,
                                         REPEL_HIGH, elapsedtime, 2);
@@ -585,14 +585,11 @@ namespace SimpleRobotNet
         /// </summary>
         private void AntiGravityMove(double moveSpeed, double turnSpeed)
         {
-            Vec moveVecX = new Vec(GravEng.getXForce(), 0.0);
-            Vec moveVecY = new Vec(0.0, GravEng.getYForce());
-
-            Vec moveVec = moveVecX + moveVecY;
+            Vec moveVec = new Vec(GravEng.getXForce(), GravEng.getYForce());
 
             double desirableOrientation = moveVec.GetAngle();
 
-            if (Math.Abs(RobocodeUtils.normalizeBearing(desirableOrientation - orient)) > Math.PI / 2.0)
+            if (Math.Abs(RobocodeUtils.normalizeBearing(desirableOrientation - orient)) > RobocodeUtils.HALF_PI)
                 SetCacheThrottle(turnSpeed);
             else
                 SetCacheThrottle(moveSpeed);
@@ -621,10 +618,8 @@ namespace SimpleRobotNet
             Vec dif = currentPos - enemy.m_Position;
 
             double reflective = dif.GetAngle();
-            double enemyorientation = enemy.m_Orientation;
-
             double threshold = 45;
-            return (Math.Abs(RobocodeUtils.normalizeBearing(enemyorientation - reflective)) > threshold * Math.PI / 180);
+            return (Math.Abs(RobocodeUtils.normalizeBearing(enemy.m_Orientation - reflective)) > threshold * Math.PI / 180);
         }
 
         private void SetRobotState(AI_STATE aistate)
@@ -662,9 +657,9 @@ namespace SimpleRobotNet
 
             // fix gun turning beyond +/- 180 degrees
             if (angleDelta < -Math.PI)
-                angleDelta += 2 * Math.PI;
+                angleDelta += RobocodeUtils.TWO_PI;
             else if (angleDelta >= Math.PI)
-                angleDelta -= 2 * Math.PI;
+                angleDelta -= RobocodeUtils.TWO_PI;
 
             // check if robot is aligned
             return ((Math.Abs(angleDelta) < (atolerance * Math.PI / 180)) &&
@@ -686,10 +681,10 @@ namespace SimpleRobotNet
 
             // fix gun turning beyond +/- 180 degrees
             if (angleDelta < -Math.PI)
-                angleDelta += 2 * Math.PI;
+                angleDelta += RobocodeUtils.TWO_PI;
 
             else if (angleDelta >= Math.PI)
-                angleDelta -= 2 * Math.PI;
+                angleDelta -= RobocodeUtils.TWO_PI;
 
             // check if robot is aligned
             return (Math.Abs(angleDelta) < (Math.PI / 4));
